@@ -1,5 +1,6 @@
 using LibVLCSharp.Shared;
 using System.Globalization;
+using System.IO;
 using System.Threading;
 
 namespace music.Services;
