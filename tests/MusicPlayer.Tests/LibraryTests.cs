@@ -1,3 +1,4 @@
+using music.Models;
 using music.Services;
 using Xunit;
 
@@ -35,6 +36,62 @@ public class LibraryTests
         Assert.Equal(2, first.Checkpoints.Count);
         Assert.Empty(second.ChangedFiles);
         Assert.Empty(warnings);
+    }
+
+    [Fact]
+    public void SyncReadsTheDeltaIntoTheKnownTrackAndWarnsOfAnUnreadableFile()
+    {
+        using var folder = new TempFolder();
+        var path = TaggedWav(folder);
+        File.WriteAllText(folder.File("broken.mp3"), "not music");
+        var known = new Track { FilePath = path, Title = "Old", PlayCount = 5, IsFavorite = true, IsMissing = true };
+        var library = new List<Track> { known };
+        var warnings = new List<string>();
+
+        var delta = FolderCheckpointService.ReadChanges([folder.Path], new Dictionary<string, long>(), CancellationToken.None, warnings.Add);
+        MediaLibraryService.Merge(library, MediaLibraryService.ReadTracks(delta.ChangedFiles, warnings.Add));
+
+        var track = Assert.Single(library);
+        Assert.Same(known, track);
+        Assert.Equal(("Song", "Singer", 5, true, false), (track.Title, track.Artist, track.PlayCount, track.IsFavorite, track.IsMissing));
+        Assert.Contains(folder.File("broken.mp3"), Assert.Single(warnings));
+    }
+
+    [Fact]
+    public void MonitorBatchMovesRenamedFoldersMarksDeletedFilesAndAddsCreatedOnes()
+    {
+        var root = Path.Combine(Path.GetTempPath(), "library");
+        var moved = new Track { FilePath = Path.Combine(root, "old", "a.mp3") };
+        var deleted = new Track { FilePath = Path.Combine(root, "c.mp3") };
+        var kept = new Track { FilePath = Path.Combine(root, "older", "d.mp3") };
+        var library = new List<Track> { moved, deleted, kept };
+        var created = new Track { FilePath = Path.Combine(root, "e.mp3") };
+
+        MediaLibraryService.ApplyChanges(library,
+            [
+                new LibraryChange(WatcherChangeTypes.Renamed, Path.Combine(root, "new"), Path.Combine(root, "old")),
+                new LibraryChange(WatcherChangeTypes.Deleted, deleted.FilePath),
+                new LibraryChange(WatcherChangeTypes.Created, created.FilePath),
+            ],
+            [created]);
+
+        Assert.Equal(Path.Combine(root, "new", "a.mp3"), moved.FilePath);
+        Assert.Equal(Path.Combine(root, "older", "d.mp3"), kept.FilePath);
+        Assert.Equal((false, true, false), (moved.IsMissing, deleted.IsMissing, kept.IsMissing));
+        Assert.Equal([moved, deleted, kept, created], library);
+    }
+
+    [Fact]
+    public void AlbumsGroupByNameWithTheAlbumArtistFirst()
+    {
+        var first = new Track { FilePath = "2.mp3", Album = "Blue", Artist = "Guest" };
+        var second = new Track { FilePath = "1.mp3", Album = "blue", Artist = "Guest", Audio = new() { AlbumArtist = "Band" } };
+        var other = new Track { FilePath = "3.mp3", Album = "Alpha", Artist = "Solo" };
+
+        var albums = MediaLibraryService.GroupAlbums([first, second, other]);
+
+        Assert.Equal([("Alpha", "Solo", 1), ("Blue", "Band", 2)], albums.Select(album => (album.Name, album.Subtitle, album.Tracks.Count)));
+        Assert.Equal([second, first], albums[1].Tracks);
     }
 
     [Fact]
