@@ -132,6 +132,18 @@ public class LibraryTests
     }
 
     [Fact]
+    public void ReadsTimedLyricLinesAndPassesOverLinesWithoutATime()
+    {
+        using var folder = new TempFolder();
+        File.WriteAllLines(folder.File("song.lrc"), ["[ar:Singer]", "[00:03.00][01:05.25]Twice", "no time here", "[00:01.50] First "]);
+
+        var lines = MediaLibraryService.ReadLyrics(folder.File("song.flac"));
+
+        Assert.Equal([(1.5, "First"), (3, "Twice"), (65.25, "Twice")], lines.Select(line => (line.Seconds, line.Text)));
+        Assert.Empty(MediaLibraryService.ReadLyrics(folder.File("other.flac")));
+    }
+
+    [Fact]
     public async Task CoverEditorRemovesTheEmbeddedPicture()
     {
         using var folder = new TempFolder();
