@@ -159,12 +159,13 @@ namespace music
             to += d;
 
             d = Conversions.ToString(Control.MousePosition.X);
-            // This drops the two leading digits of the screen coordinate, so 1234 gives "34".
-            d = d.Substring(2);
+            // This drops the two leading digits of the screen coordinate, so 1234 gives "34" and
+            // 5 gives "".
+            d = Strings.Mid(d, 3);
             to += d;
 
             d = Conversions.ToString(Control.MousePosition.Y);
-            d = d.Substring(2);
+            d = Strings.Mid(d, 3);
             to += d;
 
             TextBox1.Text = to;
@@ -228,7 +229,7 @@ namespace music
                 if (d.Length > 1)
                     d = Strings.Left(d, 1);
                 to += d;
-                if (Conversion.Int(VBMath.Rnd() * 1f) == 1f)
+                if (Conversion.Int(VBMath.Rnd() * 2f) == 1f)
                 {
                     d = Conversions.ToString(Conversions.ToDouble(d) + Conversion.Int(VBMath.Rnd() * 3f));
                 }
@@ -245,7 +246,7 @@ namespace music
                 }
 
                 to += d;
-                if (Conversion.Int(VBMath.Rnd() * 1f) == 1f)
+                if (Conversion.Int(VBMath.Rnd() * 2f) == 1f)
                 {
                     d = Conversions.ToString(Conversions.ToDouble(d) + Conversion.Int(VBMath.Rnd() * 3f));
                 }
@@ -260,7 +261,7 @@ namespace music
                 }
 
                 to += d;
-                if (Conversion.Int(VBMath.Rnd() * 1f) == 1f)
+                if (Conversion.Int(VBMath.Rnd() * 2f) == 1f)
                 {
                     d = Conversions.ToString(Conversions.ToDouble(d) + Conversion.Int(VBMath.Rnd() * 3f));
                 }
@@ -275,7 +276,7 @@ namespace music
                 }
 
                 to += d;
-                if (Conversion.Int(VBMath.Rnd() * 1f) == 1f)
+                if (Conversion.Int(VBMath.Rnd() * 2f) == 1f)
                 {
                     d = Conversions.ToString(Conversions.ToDouble(d) + Conversion.Int(VBMath.Rnd() * 3f));
                 }
@@ -290,7 +291,7 @@ namespace music
                 }
 
                 to += d;
-                if (Conversion.Int(VBMath.Rnd() * 1f) == 1f)
+                if (Conversion.Int(VBMath.Rnd() * 2f) == 1f)
                 {
                     d = Conversions.ToString(Conversions.ToDouble(d) + Conversion.Int(VBMath.Rnd() * 3f));
                 }
@@ -305,7 +306,7 @@ namespace music
                 }
 
                 to += d;
-                if (Conversion.Int(VBMath.Rnd() * 1f) == 1f)
+                if (Conversion.Int(VBMath.Rnd() * 2f) == 1f)
                 {
                     d = Conversions.ToString(Conversions.ToDouble(d) + Conversion.Int(VBMath.Rnd() * 3f));
                 }
@@ -320,7 +321,7 @@ namespace music
                 }
 
                 to += d;
-                if (Conversion.Int(VBMath.Rnd() * 1f) == 1f)
+                if (Conversion.Int(VBMath.Rnd() * 2f) == 1f)
                 {
                     d = Conversions.ToString(Conversions.ToDouble(d) + Conversion.Int(VBMath.Rnd() * 3f));
                 }

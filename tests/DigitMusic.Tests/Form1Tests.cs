@@ -101,6 +101,8 @@ namespace music.Tests
         [Fact]
         public void EachAlgorithmFillsTheBoxWithDigits()
         {
+            // Algorithm 1 also reads the pointer, here less than 10 pixels from the screen's corner.
+            Cursor.Position = new System.Drawing.Point(5, 5);
             foreach (var button in new[] { form.make, form.Button1, form.Button2, form.Button4 })
             {
                 form.TextBox1.Text = "";
