@@ -49,9 +49,10 @@ public static class FolderCheckpointService
             }
             catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
             {
-                // Keeps the old checkpoint on failure so the folder is not treated as deleted, and
-                // is retried on the next scan.
-                if (previous.TryGetValue(folder, out var old)) checkpoints[folder] = old;
+                // Keeps the old checkpoint on failure, or 0 for a new folder, so the folder is not
+                // treated as deleted or unchanged, and is retried on the next scan.
+                previous.TryGetValue(folder, out var old);
+                checkpoints[folder] = old;
                 warning("无法增量检查文件夹：" + folder);
             }
         }

@@ -39,6 +39,21 @@ public class LibraryTests
     }
 
     [Fact]
+    public void ReadsANewFolderOnTheScanAfterItsListingFailed()
+    {
+        using var folder = new TempFolder();
+        Directory.CreateDirectory(folder.File("album"));
+        File.WriteAllText(folder.File("album/a.mp3"), "");
+        // A user's scan can't list the locked folder; root's lists it at once.
+        File.SetUnixFileMode(folder.File("album"), UnixFileMode.None);
+        var first = FolderCheckpointService.ReadChanges([folder.Path], new Dictionary<string, long>(), CancellationToken.None, _ => { });
+        File.SetUnixFileMode(folder.File("album"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        var second = FolderCheckpointService.ReadChanges([folder.Path], first.Checkpoints, CancellationToken.None, _ => { });
+
+        Assert.Equal([folder.File("album/a.mp3")], first.ChangedFiles.Concat(second.ChangedFiles));
+    }
+
+    [Fact]
     public void SyncReadsTheDeltaIntoTheKnownTrackAndWarnsOfAnUnreadableFile()
     {
         using var folder = new TempFolder();
