@@ -162,7 +162,7 @@ public sealed class PlaybackService : IDisposable
 
     public async Task OpenAsync(string path, double seconds, bool autoPlay)
     {
-        await _gate.WaitAsync();
+        await _gate.WaitAsync().ConfigureAwait(false);
         try
         {
             // Native open and parse work runs off the UI thread while the gate is held, so no
@@ -219,13 +219,13 @@ public sealed class PlaybackService : IDisposable
                     ApplyEqualizer(player);
                     if (!player.Play()) throw new InvalidOperationException("播放引擎无法打开音乐文件。");
                 });
-            });
+            }).ConfigureAwait(false);
         }
         catch (Exception ex)
         {
             // Releasing again advances the session and detaches any handlers attached before the
             // failure.
-            await Task.Run(ReleaseMedia);
+            await Task.Run(ReleaseMedia).ConfigureAwait(false);
             Failed?.Invoke(Session, path, ex.Message);
             throw;
         }
@@ -269,7 +269,7 @@ public sealed class PlaybackService : IDisposable
 
     public async Task<IReadOnlyList<music.Models.AudioDevice>> GetOutputDevicesAsync()
     {
-        await _gate.WaitAsync();
+        await _gate.WaitAsync().ConfigureAwait(false);
         try
         {
             return await Task.Run<IReadOnlyList<music.Models.AudioDevice>>(() =>
@@ -282,7 +282,7 @@ public sealed class PlaybackService : IDisposable
                     .Select(d => new music.Models.AudioDevice(d.DeviceIdentifier, d.Description))
                     .DistinctBy(d => d.Id));
                 return devices;
-            });
+            }).ConfigureAwait(false);
         }
         finally { _gate.Release(); }
     }
@@ -322,8 +322,11 @@ public sealed class PlaybackService : IDisposable
             if (!_engine.IsValueCreated) return;
             // The current track is stopped; the caller must reopen it to hear the new mode.
             ReleaseMedia();
-            _player?.Dispose();
+            // The field is cleared before the player is disposed, so the ungated Position,
+            // Duration and IsPlaying getters never reach a disposed player.
+            var player = _player;
             _player = null;
+            player?.Dispose();
             _engine.Value.Dispose();
             // The new Lazy reads the mode just stored when the engine is next needed.
             _engine = new Lazy<LibVLC>(CreateEngine);
@@ -385,9 +388,11 @@ public sealed class PlaybackService : IDisposable
 
     private async Task RunAsync(Action action)
     {
-        await _gate.WaitAsync();
+        // The gated work goes on off the caller's thread, so it can end and release the gate while
+        // the UI thread waits in Dispose.
+        await _gate.WaitAsync().ConfigureAwait(false);
         // After disposal queued actions become no-ops instead of touching released native objects.
-        try { if (!_disposed) await Task.Run(action); }
+        try { if (!_disposed) await Task.Run(action).ConfigureAwait(false); }
         finally { _gate.Release(); }
     }
 

@@ -35,6 +35,27 @@ public class PlaybackTests
     }
 
     [Fact]
+    public void DisposeOnTheWindowsThreadEndsWhileAnOperationIsInFlight()
+    {
+        var playback = new PlaybackService();
+        // The window's thread is blocked in Dispose, so what is posted to it never runs.
+        var window = new Thread(() =>
+        {
+            SynchronizationContext.SetSynchronizationContext(new BlockedContext());
+            _ = playback.StopAsync();
+            playback.Dispose();
+        }) { IsBackground = true };
+        window.Start();
+
+        Assert.True(window.Join(TimeSpan.FromSeconds(10)));
+    }
+
+    private sealed class BlockedContext : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback callback, object? state) { }
+    }
+
+    [Fact]
     public void RefusesASpeedOutsideItsSix()
     {
         using var playback = new PlaybackService();
