@@ -53,8 +53,9 @@ public sealed class LibraryMonitorService : IAsyncDisposable
                 // After a buffer overflow, events are lost; the only response here is a warning
                 // asking the user to resync.
                 watcher.Error += (_, _) => _warning($"文件夹监控中断或事件缓冲区溢出，请使用“同步文件夹”补齐变化：{folder}");
-                watcher.EnableRaisingEvents = true;
+                // Listed before it starts, so a watcher that fails to start is still disposed.
                 _watchers.Add(watcher);
+                watcher.EnableRaisingEvents = true;
             }
             catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or ArgumentException)
             {
